@@ -1,0 +1,7 @@
+namespace Microsoft.CodeAnalysis
+{
+    /// <summary>
+    /// Internal marker attribute; a local definition, not one from a referenced library.
+    /// </summary>
+    internal sealed class EmbeddedAttribute : System.Attribute { }
+}
