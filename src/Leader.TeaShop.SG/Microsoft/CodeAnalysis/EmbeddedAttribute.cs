@@ -3,5 +3,5 @@ namespace Microsoft.CodeAnalysis
     /// <summary>
     /// Internal marker attribute; a local definition, not one from a referenced library.
     /// </summary>
-    internal sealed class EmbeddedAttribute : System.Attribute { }
+    internal sealed partial class EmbeddedAttribute : System.Attribute { }
 }
