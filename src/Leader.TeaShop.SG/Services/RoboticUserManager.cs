@@ -6,7 +6,6 @@ using System.Security.Principal;
 using System.Threading.Tasks;
 using Auth.Identity;
 using Auth.Models;
-using Auth.Options;
 using Leader.Services;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
@@ -64,8 +63,8 @@ public class RoboticUserManager(TeaShopDB db) : UserManager<User>
     {
         await using var connect = db.OpenDb();
         var data = await connect.ExecuteDataTableAsync(@"
-Select * from 'Role'
-CREATE TABLE IF NOT EXISTS 'Claims' (Name TEXT,Type TEXT,Value TEXT);", null, cancellationToken: cancellationToken);
+Select * from 'Role';
+CREATE TABLE IF NOT EXISTS 'Claims' (Name TEXT,Type TEXT,Value TEXT);Select * from Claims;", null, cancellationToken: cancellationToken);
         var roles = data.GetData<RoleInfo>();
         // An unknown role id is reported as OperationCanceledException, so callers see a
         // cancellation rather than a null or false result.
@@ -96,7 +95,7 @@ CREATE TABLE IF NOT EXISTS 'Claims' (Name TEXT,Type TEXT,Value TEXT);", null, ca
                 await connect.ExecuteNonQueryAsync("Update Role Set Password = @Password where Id = @Id", new
                 {
                     validator.Password,
-                    validator.RoleId
+                    Id = validator.RoleId
                 }, cancellationToken: cancellationToken);
                 break;
             case PasswordType.Timer:
