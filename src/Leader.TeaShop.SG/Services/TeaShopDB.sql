@@ -1,0 +1,1 @@
+-- Schema and first rows of a new TeaShop.db.

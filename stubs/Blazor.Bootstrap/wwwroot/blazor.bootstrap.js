@@ -1,0 +1,1 @@
+// Stand-in for Blazor.Bootstrap's script: its components need no script.
