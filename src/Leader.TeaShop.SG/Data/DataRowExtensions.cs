@@ -18,27 +18,27 @@ public static class DataRowExtensions
         // A view of the rows leaves out deleted rows, which cannot be read.
         var view = rows.AsDataView();
         var table = view.Table;
-        var row = table.NewRow();
         var first = table.Columns.Count - values.Length;
-        for (var i = 0; i < values.Length; i++)
-        {
-            row[first + i] = values[i] ?? DBNull.Value;
-        }
 
-        if (view.Count > 0)
+        DataRow Add(Func<int, object> lead)
         {
-            for (var i = 0; i < first; i++)
+            var row = table.NewRow();
+            for (var i = 0; i < table.Columns.Count; i++)
             {
-                row[i] = view[0].Row[i];
+                row[i] = (i < first ? lead(i) : values[i - first]) ?? DBNull.Value;
             }
             table.Rows.Add(row);
             return row;
         }
 
+        if (view.Count > 0)
+        {
+            return Add(i => view[0].Row[i]);
+        }
+
         foreach (DataRow key in table.DataSet.Tables[0].Rows)
         {
-            row[0] = key[0];
-            table.Rows.Add(row);
+            var row = Add(i => i == 0 ? key[0] : null);
             if (rows.AsDataView().Cast<DataRowView>().Any(e => e.Row == row))
             {
                 return row;

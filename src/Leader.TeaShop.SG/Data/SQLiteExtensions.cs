@@ -19,7 +19,9 @@ public static class SQLiteExtensions
         foreach (var name in Regex.Matches(sql, @"@(\w+)").Select(m => m.Groups[1].Value)
                      .Distinct(StringComparer.OrdinalIgnoreCase))
         {
-            cmd.Parameters.AddWithValue("@" + name, values.GetValueOrDefault(name) ?? DBNull.Value);
+            var value = values.GetValueOrDefault(name);
+            // A time with its offset goes in as round-trip text, which DateTimeOffset.Parse reads in any culture.
+            cmd.Parameters.AddWithValue("@" + name, value is DateTimeOffset time ? time.ToString("o") : value ?? DBNull.Value);
         }
         return cmd;
     }

@@ -39,7 +39,8 @@ public static class RoboticConstants
     /// Binds @UserName (the UserID typed to sign in) or @UserId (the row id); the other is null.
     /// Returns the user, the user's roles, and the claims of each role grouped under the role's name:
     /// its Id, its Password, the user's Email, FailedCount, MaxFailedCount and lockout end
-    /// (AccessTime), and the role's rows of the Claims table.
+    /// (AccessTime), and the role's rows of the Claims table. (ClaimValue's first value is an
+    /// expression: a column there would give the whole column its declared type when read.)
     /// </summary>
     public const string USER_ROLE_QUERY = @"
 Select Id as UserId, UserID, Name from User where UserID = @UserName or Id = @UserId;
@@ -48,7 +49,7 @@ where u.UserID = @UserName or u.Id = @UserId order by r.Id;
 With ur as (Select r.Id, r.Name, r.Password, u.Email, u.FailedCount, u.MaxFailedCount, u.LockoutEnd
   from User u join UserRole x on x.UserId = u.Id join Role r on r.Id = x.RoleId
   where u.UserID = @UserName or u.Id = @UserId)
-Select Id as RoleId, Name as GroupName, 'Id' as ClaimType, Id as ClaimValue from ur
+Select Id as RoleId, Name as GroupName, 'Id' as ClaimType, cast(Id as TEXT) as ClaimValue from ur
 union all Select Id, Name, 'Password', Password from ur
 union all Select Id, Name, 'Email', Email from ur
 union all Select Id, Name, 'FailedCount', FailedCount from ur
