@@ -57,7 +57,7 @@ public class Line
     }
 
     /// <summary>The answer to a request, or null when none is due.</summary>
-    public byte[]? Answer(byte[] frame)
+    public byte[] Answer(byte[] frame)
     {
         if (frame.Length != 8 || Crc16(frame.AsSpan(0, 6)) != (frame[6] | frame[7] << 8))
             return null;

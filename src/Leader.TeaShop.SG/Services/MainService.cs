@@ -22,6 +22,11 @@ public class MainService
 
     public TeaShopDB db => GetService<TeaShopDB>();
 
+    ModBus_RTUService _d800;
+    public ModBus_RTUService D800 => LazyInitializer.EnsureInitialized(ref _d800, () => new(this));
+    Taiyinuo.TA11622Service _hotWater;
+    public Taiyinuo.TA11622Service HotWater => LazyInitializer.EnsureInitialized(ref _hotWater, () => new(this));
+
     [AppSetting(SectionName = "OrderSystem"), DefaultValue(true)]
     public bool IsDualPickupPort { get => _config.GetValue<bool>(); set => _config.SetValue(value); }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Text;
+using Leader;
 using Microsoft.Extensions.Configuration;
 
 namespace System.IO.Ports;

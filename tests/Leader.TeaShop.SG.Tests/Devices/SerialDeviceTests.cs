@@ -76,7 +76,7 @@ public sealed class SerialDeviceTests : IDisposable
         Assert.Equal(3, _main.HotWater.SiteIdValue[3]);
         Assert.Contains("RX: 03030200038185", cut.Markup.Replace("\n", ""));
 
-        var newId = cut.FindComponents<RadzenNumeric<int>>()[^1];
+        var newId = cut.FindComponents<RadzenNumeric<int>>()[1];
         await cut.InvokeAsync(() => newId.Instance.ValueChanged.InvokeAsync(7));
         Click(cut, "SetSiteId 3");
         Assert.Equal(7, _line.Devices.HotWater.SiteId);
@@ -91,7 +91,7 @@ public sealed class SerialDeviceTests : IDisposable
     }
 
     [Fact]
-    public void Errors_NoPort_SilentStation_BadChecksum()
+    public async Task Errors_NoPort_SilentStation_BadChecksum()
     {
         var cut = _ctx.Render<D800>();
         Click(cut, "ReadScale 1");
@@ -115,6 +115,6 @@ public sealed class SerialDeviceTests : IDisposable
         Assert.False(_main.HotWater.GetSiteId(3, out _));
         Assert.EndsWith("\nCRC error", _main.HotWater.GetMsg(3, "GetSiteId"));
         Assert.False(_main.HotWater.SiteIdValue.ContainsKey(3));
-        device.Wait();
+        await device;
     }
 }
