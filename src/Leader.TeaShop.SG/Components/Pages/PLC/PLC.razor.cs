@@ -1,5 +1,4 @@
 using Leader.PLC;
-using Leader.Razor;
 using Leader.Services;
 using Microsoft.AspNetCore.Components;
 

@@ -1,6 +1,5 @@
 using Leader.PLC;
 using Leader.Services;
-using Leader.TeaShop;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

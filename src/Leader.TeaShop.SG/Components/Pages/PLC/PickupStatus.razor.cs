@@ -1,12 +1,10 @@
 using Leader.PLC;
-using Leader.Razor;
 using Leader.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Routing;
 using Radzen;
 using Radzen.Blazor;
-using Tools;
 
 namespace Leader.Components.Pages.PLC
 {

@@ -1,5 +1,4 @@
 using System.Globalization;
-using Leader.Common;
 using Leader.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
