@@ -415,7 +415,7 @@ public class ApiMachine
             var s = Sides[(int)side];
             if (s.Running) return Result_t.Busy;
             s.Process = process;
-            s.ProductType = null;
+            s.ProductType = default;
             s.Entry = null;
             s.EndUtc = DateTime.UtcNow.AddSeconds(Math.Max(1, seconds));
             return Result_t.OK;
@@ -432,7 +432,7 @@ public class ApiMachine
     class Side
     {
         public Process_t Process;
-        public ProductType_t? ProductType;
+        public ProductType_t ProductType;
         public ApiProductDumpEntry Entry;
         public DateTime EndUtc;
         public bool RinseRequested;

@@ -22,6 +22,7 @@ public static class TestServices
         var b = builder.Services;
         b.AddSingleton<MainService>();
         b.AddSingleton<TeaShopDB>();
+        b.AddSingleton<EversysApiService>();
         b.ViewLangBasePath("/TeaShopSG");
 
         // What the test host (bUnit) registers already stays its own.

@@ -16,11 +16,17 @@ public class MainService
     {
         _service = service;
         _config = service.GetService<IConfiguration<MainService>>();
+        EversysApi1 = new EversysApiService(service.GetService<IConfiguration>(), "ComPort1");
+        EversysApi2 = new EversysApiService(service.GetService<IConfiguration>(), "ComPort2");
     }
 
     public T GetService<T>() => _service.GetService<T>();
 
     public TeaShopDB db => GetService<TeaShopDB>();
+
+    /// <summary>The two coffee machines, each with its own COM port setting.</summary>
+    public EversysApiService EversysApi1 { get; }
+    public EversysApiService EversysApi2 { get; }
 
     [AppSetting(SectionName = "OrderSystem"), DefaultValue(true)]
     public bool IsDualPickupPort { get => _config.GetValue<bool>(); set => _config.SetValue(value); }

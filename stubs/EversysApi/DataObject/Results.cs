@@ -20,7 +20,7 @@ public class ApiSideStatus
 {
     public Process_t Process { get; set; }
     /// <summary>The product being made, when Process is Product.</summary>
-    public ProductType_t? ProductType { get; set; }
+    public ProductType_t ProductType { get; set; }
     public int RemainingSeconds { get; set; }
 }
 
