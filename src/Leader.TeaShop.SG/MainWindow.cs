@@ -14,7 +14,6 @@ using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 using SqliteAppSettings;
 using WebViewPage;
-using WIN10;
 
 namespace Leader
 {
@@ -179,7 +178,7 @@ namespace Leader
                     // The environment is created with an explicit user data folder. The creation
                     // is waited for synchronously because a constructor cannot await.
                     string userDataFolder = WebViewPath.GetPath();
-                    var task = CoreWebView2Environment.CreateAsync(userDataDir:userDataFolder);
+                    var task = CoreWebView2Environment.CreateAsync(userDataFolder:userDataFolder);
                     task.Wait();
                     webView.EnsureCoreWebView2Async(task.Result);
                     _logger.LogInformation("WebView init..." + userDataFolder);

@@ -22,6 +22,9 @@ public class MainService
 
     public TeaShopDB db => GetService<TeaShopDB>();
 
+    // The kiosk window, made when first asked, so that what runs without Windows Forms never touches it.
+    public MainWindow MainWindow => GetService<MainWindow>();
+
     [AppSetting(SectionName = "OrderSystem"), DefaultValue(true)]
     public bool IsDualPickupPort { get => _config.GetValue<bool>(); set => _config.SetValue(value); }
 }

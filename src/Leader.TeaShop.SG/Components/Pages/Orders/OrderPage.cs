@@ -23,7 +23,7 @@ public class OrderPage : ComponentBaseEx
     {
         Parent.CurrentStep = this;
         Update();
-        if (this != Parent)
+        if ((object)this != Parent)
             Parent.Update();
     }
 
