@@ -31,6 +31,8 @@ public class MainService
     /// <summary>The two coffee machines, each with its own COM port setting.</summary>
     public EversysApiService EversysApi1 { get; }
     public EversysApiService EversysApi2 { get; }
+    // The kiosk window, made when first asked, so that what runs without Windows Forms never touches it.
+    public MainWindow MainWindow => GetService<MainWindow>();
 
     [AppSetting(SectionName = "OrderSystem"), DefaultValue(true)]
     public bool IsDualPickupPort { get => _config.GetValue<bool>(); set => _config.SetValue(value); }
