@@ -1,9 +1,5 @@
-using Leader.Common.Document;
-using Leader.Common.Tool;
-using Leader.Libs;
 using Leader.Entity;
 using Leader.Services;
-using Leader.Tools;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

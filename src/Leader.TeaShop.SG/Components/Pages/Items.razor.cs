@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Radzen;
 using Radzen.Blazor;
+using FileInfo = System.IO.FileInfo;
 
 namespace Leader.Components.Pages;
 
@@ -139,8 +140,7 @@ public partial class Items : ComponentBaseEx
     }
     public async Task CreateNew()
     {
-        // Only one unsaved new row may exist at a time; row_new is never cleared here, so later
-        // calls return at once.
+        // Only one unsaved new row may exist at a time; EditSave clears row_new when it is saved.
         if (row_new != null) return;
         int id = 0;
         // The new Id is one past the current maximum, e.g. rows 1, 2, 3 give 4; an empty list
@@ -180,7 +180,7 @@ public partial class Items : ComponentBaseEx
     #endregion
     
     #region Popup 充填 
-    private Radzen.Blazor.Rendering.Popup popup;
+    private RadzenPopup popup;
     private Leader.Entity.Items pop_row;
 
     Dictionary<int, Radzen.Blazor.RadzenButton> pop_button = [];
@@ -220,7 +220,7 @@ public partial class Items : ComponentBaseEx
     }
     #endregion Popup 充填 
     #region Popup 粉料
-    private Radzen.Blazor.Rendering.Popup popup_Powder;
+    private RadzenPopup popup_Powder;
     private Leader.Entity.Items pop_row_Powder;
 
     Dictionary<int, Radzen.Blazor.RadzenButton> pop_button_Powder = [];
@@ -429,7 +429,8 @@ public partial class Items : ComponentBaseEx
         {
             rowsData.Remove(row);
 
-            await dataGrid.Reload();
+            // false: a full reload would bring back the sample rows, the deleted one among them.
+            await RefreshDataAsync(false);
         }
         else
         {
@@ -455,6 +456,7 @@ public partial class Items : ComponentBaseEx
         if (image_collapse.ContainsKey(row.Id)) image_collapse?[row.Id]?.HideAsync();
 
         await dataGrid.UpdateRow(row);
+        if (row == row_new) row_new = null;
         // false keeps the edited in-memory rows instead of reloading the sample data.
         await RefreshDataAsync(false);
     }

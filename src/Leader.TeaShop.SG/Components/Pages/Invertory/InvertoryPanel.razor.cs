@@ -6,9 +6,8 @@ using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
 using Radzen;
 using Radzen.Blazor;
-using SqliteAppSettings.Setting;
 
-namespace Leader.Components.Pages.Invertory;
+namespace Leader.Components.Pages.Invertorys;
 
 public class Utility
 {
