@@ -16,11 +16,14 @@ public class MainService
     {
         _service = service;
         _config = service.GetService<IConfiguration<MainService>>();
+        PLC = new PLC_Process(this);
     }
 
     public T GetService<T>() => _service.GetService<T>();
 
     public TeaShopDB db => GetService<TeaShopDB>();
+
+    public PLC_Process PLC { get; }
 
     [AppSetting(SectionName = "OrderSystem"), DefaultValue(true)]
     public bool IsDualPickupPort { get => _config.GetValue<bool>(); set => _config.SetValue(value); }
