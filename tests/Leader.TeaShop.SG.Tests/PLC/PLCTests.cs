@@ -138,6 +138,10 @@ public class PLCTests
             await page.InvokeAsync(() => page.FindAll("button").First(b => b.TextContent.Trim() == key).Click());
         await page.InvokeAsync(() => page.Find("input[readonly]").PreviousElementSibling!.Click());
         await Until(() => ReadD(3155) == 75);
+        // Set with nothing typed writes the value shown, the register's own.
+        await page.InvokeAsync(() => page.Find("input[type=number] ~ button").Click());
+        using (await main.PLC.Busy.EnterAsync())
+            Assert.Equal(75, ReadD(3155));
 
         await page.InvokeAsync(() => page.FindAll("tbody tr")[16].QuerySelectorAll("td")[2].QuerySelector("input")!.Change("30"));
         await page.InvokeAsync(() => page.FindAll("tbody tr")[16].QuerySelectorAll("td")[2].QuerySelectorAll("button").Last().Click());

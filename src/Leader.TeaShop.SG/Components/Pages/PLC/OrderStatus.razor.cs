@@ -124,9 +124,9 @@ namespace Leader.Components.Pages.PLC
       using (await main.PLC.Busy.EnterAsync())
       {
         // The local copy is updated before the write so the grid shows the new value right away.
-        main.PLC.Stations[select_site][select_offset] = setD_Value1;
+        main.PLC.Stations[select_site][select_offset] = SetD_Value1;
         await UpdateAsync();
-        main.PLC.SetD(PLCStation.GetD_Index(select_site, select_offset), setD_Value1);
+        main.PLC.SetD(PLCStation.GetD_Index(select_site, select_offset), SetD_Value1);
 
         // Goes back to following the live register after a write.
         setD_Value1 = -1;
