@@ -1,5 +1,7 @@
 using AngleSharp.Dom;
 using Bunit;
+using Leader.Components.Pages.Devices;
+using DevicesPage = Leader.Components.Pages.Devices.Devices;
 using Leader.Pages;
 using Leader.Services;
 using Microsoft.AspNetCore.Components;
@@ -122,5 +124,28 @@ public class EversysApiTests : BunitContext
         Input(page, "DoProduct", "textarea", "{ \"WaterQnty\": ");
         Assert.Contains("Unexpected end", Call(page, "DoProduct"));
         Assert.Equal("OK", Call(page, "DoRinse"));
+    }
+
+    [Fact]
+    public void Devices_lists_both_machines_and_the_scale_and_hides_the_hot_water_unit()
+    {
+        var items = Render<DevicesPage>().FindAll(".accordion-item");
+        Assert.Equal(["Eversys #1", "Eversys #2", "磅秤", "熱水器"], items.Select(i => i.TextContent.Trim()));
+        Assert.Equal([false, false, false, true], items.Select(i => i.HasAttribute("hidden")));
+    }
+
+    [Fact]
+    public void Devices_Eversys2_talks_to_the_second_machine_whose_state_is_its_own()
+    {
+        var main = Services.GetRequiredService<MainService>();
+        main.EversysApi1.ComPort = 8106;
+        var page = Render<EversysApiTest2>();
+        page.Find("input[type=number]").Change("8107");
+        Assert.Equal((8106, 8107, 0), (main.EversysApi1.ComPort, main.EversysApi2.ComPort, Services.GetRequiredService<EversysApiService>().ComPort));
+
+        Assert.Equal("OK", Call(page, "DoProduct_WaterTest"));
+        Assert.Contains("\"Products\": 1", Call(page, "GetMachineCounters"));
+        Assert.True(main.EversysApi1.GetMachineCounters(out var first));
+        Assert.Equal(0, first.Products);
     }
 }
