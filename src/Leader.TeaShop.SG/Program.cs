@@ -74,8 +74,10 @@ public class Program
             App.UseViewLang();
             App.MapControllers();
             App.MapStaticAssets();
+            // Pages are authorized by Routes' AuthorizeRouteView (its NotAuthorized text), not by a
+            // redirect of the cookie handler.
             App.MapRazorComponents<Components.App>()
-                .AddInteractiveServerRenderMode();
+                .AddInteractiveServerRenderMode().AllowAnonymous();
 
             App.UseMiddleware<RequestLogMiddleware>();
             App.StartTelemetryClient();
