@@ -6,7 +6,7 @@ namespace System.Data.SQLite;
 /// <summary>
 /// Query helpers on a connection. Values always go in as parameters: each property of the param
 /// object binds @PropertyName; a @name in the text that the object does not give binds null, so one
-/// query can serve callers that bind different names.
+/// query can serve callers that bind different names. Without an object the caller binds them.
 /// </summary>
 public static class SQLiteExtensions
 {
@@ -14,8 +14,13 @@ public static class SQLiteExtensions
     {
         var cmd = connect.CreateCommand();
         cmd.CommandText = sql;
-        var values = param?.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(param),
-            StringComparer.OrdinalIgnoreCase) ?? [];
+        if (param == null)
+        {
+            return cmd;
+        }
+
+        var values = param.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(param),
+            StringComparer.OrdinalIgnoreCase);
         foreach (var name in Regex.Matches(sql, @"@(\w+)").Select(m => m.Groups[1].Value)
                      .Distinct(StringComparer.OrdinalIgnoreCase))
         {
