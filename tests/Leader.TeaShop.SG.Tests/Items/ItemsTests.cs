@@ -158,7 +158,7 @@ public class ItemsTests : PageContext
         // file system the upload folder is reached under both spellings.
         var upload = Path.Combine(WebRoot, "images/items/upload");
         Directory.CreateDirectory(upload);
-        Directory.CreateSymbolicLink(Path.Combine(WebRoot, "images/items/Upload"), upload);
+        if (!OperatingSystem.IsWindows()) Directory.CreateSymbolicLink(Path.Combine(WebRoot, "images/items/Upload"), upload);
         Open();
         Click(0, "edit");
         Assert.Equal(["images/items/drink_default.png"], Listed);
