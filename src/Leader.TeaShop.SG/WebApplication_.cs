@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using SqliteAppSettings;
 
 namespace Leader;
@@ -20,6 +21,7 @@ public static class WebApplication_
         // The settings store comes last, so its values win over appsettings and the environment.
         builder.Configuration.Sources.Add(new SqliteConfigurationSource());
         builder.Services.AddSingleton(typeof(IConfiguration<>), typeof(AppConfiguration<>));
+        builder.Logging.AddFile();
 
         var components = builder.Services.AddRazorComponents();
         if (interactiveServer)

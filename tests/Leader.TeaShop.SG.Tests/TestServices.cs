@@ -18,6 +18,7 @@ public static class TestServices
     public static IServiceCollection AddTo(IServiceCollection services, string dataPath = null)
     {
         SQLiteInit.DataPath = dataPath ?? Directory.CreateTempSubdirectory("leader-tests-").FullName;
+        LogFiles.Folder = Path.Combine(SQLiteInit.DataPath, "Logs");
         var builder = WebApplication_.CreateBuilder([], true, false);
         var b = builder.Services;
         b.AddSingleton<MainService>();
