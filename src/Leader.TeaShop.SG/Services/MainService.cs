@@ -16,6 +16,7 @@ public class MainService
     {
         _service = service;
         _config = service.GetService<IConfiguration<MainService>>();
+        PLC = new PLC_Process(this);
         EversysApi1 = new EversysApiService(service.GetService<IConfiguration>(), "ComPort1");
         EversysApi2 = new EversysApiService(service.GetService<IConfiguration>(), "ComPort2");
     }
@@ -24,6 +25,7 @@ public class MainService
 
     public TeaShopDB db => GetService<TeaShopDB>();
 
+    public PLC_Process PLC { get; }
     ModBus_RTUService _d800;
     public ModBus_RTUService D800 => LazyInitializer.EnsureInitialized(ref _d800, () => new(this));
     Taiyinuo.TA11622Service _hotWater;
