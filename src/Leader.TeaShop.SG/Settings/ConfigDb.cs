@@ -45,8 +45,10 @@ namespace SqliteAppSettings
             {
                 lock (this)
                 {
-                    // A changed data folder is another store.
-                    if (_rows == null || _path != SQLiteInit.DataPath)
+                    // A changed data folder is another store; the folder is taken before the read, so
+                    // that a change during the read makes the next call read again.
+                    var path = SQLiteInit.DataPath;
+                    if (_rows == null || _path != path)
                     {
                         var rows = new ConcurrentDictionary<(string, string), string>(KeyComparer.Instance);
                         using var db = Open();
@@ -55,7 +57,7 @@ namespace SqliteAppSettings
                         while (reader.Read())
                             rows[(reader.GetString(0), reader.GetString(1))] = reader.GetString(2);
                         _rows = rows;
-                        _path = SQLiteInit.DataPath;
+                        _path = path;
                     }
                     return _rows;
                 }
