@@ -7,7 +7,17 @@ using Microsoft.Extensions.FileProviders;
 
 namespace Leader.Services;
 
-public record LogEntry(DateTime Time, string Level, string Category, string Message);
+/// <summary>
+/// One entry of a log file. A class, not a record: the grid keys its rows by the entry, and two entries
+/// may read the same.
+/// </summary>
+public class LogEntry(DateTime time, string level, string category, string message)
+{
+    public DateTime Time { get; } = time;
+    public string Level { get; } = level;
+    public string Category { get; } = category;
+    public string Message { get; set; } = message;
+}
 
 /// <summary>
 /// Reads the program's log files (LogFiles.Folder) back into their entries.
@@ -44,7 +54,7 @@ public partial class LogImportService
                 entries.Add(new LogEntry(DateTime.ParseExact(match.Groups[1].Value, "yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture),
                     match.Groups[2].Value, match.Groups[3].Value, match.Groups[4].Value));
             else if (entries.Count > 0)
-                entries[^1] = entries[^1] with { Message = entries[^1].Message + Environment.NewLine + line };
+                entries[^1].Message += Environment.NewLine + line;
         }
         return entries;
     }

@@ -38,7 +38,8 @@ public class LogTests
     public void LogView_shows_the_chosen_files_entries_and_says_when_it_is_missing()
     {
         LogFiles.Folder = Directory.CreateTempSubdirectory("leader-logs-").FullName;
-        File.WriteAllLines(Path.Combine(LogFiles.Folder, "2026-01-02.log"), ["2026-01-02 10:00:00.000 [Warning] Leader.Program: Rockey4ND verify failed."]);
+        // Two entries may read the same.
+        File.WriteAllLines(Path.Combine(LogFiles.Folder, "2026-01-02.log"), ["2026-01-02 10:00:00.000 [Warning] Leader.Program: Rockey4ND verify failed.", "2026-01-02 10:00:00.000 [Warning] Leader.Program: Rockey4ND verify failed."]);
         File.WriteAllLines(Path.Combine(LogFiles.Folder, "2026-01-01.log"), ["2026-01-01 10:00:00.000 [Information] X: old"]);
         using var ctx = new BunitContext();
         ctx.JSInterop.Mode = JSRuntimeMode.Loose;
