@@ -41,7 +41,8 @@ public class LogTests
         ctx.JSInterop.Mode = JSRuntimeMode.Loose;
         TestServices.AddTo(ctx.Services);
         Directory.CreateDirectory(LogFiles.Folder);
-        File.WriteAllLines(Path.Combine(LogFiles.Folder, "2026-01-02.log"), ["2026-01-02 10:00:00.000 [Warning] Leader.Program: Rockey4ND verify failed."]);
+        // Two entries may read the same.
+        File.WriteAllLines(Path.Combine(LogFiles.Folder, "2026-01-02.log"), ["2026-01-02 10:00:00.000 [Warning] Leader.Program: Rockey4ND verify failed.", "2026-01-02 10:00:00.000 [Warning] Leader.Program: Rockey4ND verify failed."]);
         File.WriteAllLines(Path.Combine(LogFiles.Folder, "2026-01-01.log"), ["2026-01-01 10:00:00.000 [Information] X: old"]);
         ctx.Services.AddRadzenComponents().AddSingleton<LogImportService>();
         var cut = ctx.Render<LogView>();
