@@ -23,7 +23,7 @@ public abstract class SerialPortBase
     readonly ConcurrentDictionary<(int, string), string> _msgs = new();
 
     /// <summary>How long a station may take to answer (ms).</summary>
-    const int ReadTimeout = 300;
+    const int ReadTimeout = 1000;
 
     protected SerialPortBase(IConfiguration config)
     {

@@ -27,8 +27,9 @@ public sealed class SerialDeviceTests : IDisposable
         _line.Dispose();
     }
 
+    // Found and clicked in one step on the renderer: the page redraws ten times a second.
     static void Click<T>(IRenderedComponent<T> cut, string text) where T : Microsoft.AspNetCore.Components.IComponent
-        => cut.FindAll("button").First(b => b.TextContent.Trim() == text).Click();
+        => cut.InvokeAsync(() => cut.FindAll("button").First(b => b.TextContent.Trim() == text).Click()).Wait();
 
     [Fact]
     public async Task D800_PortChosenOnThePage_ReadsAndClearsTheScale()
@@ -56,7 +57,7 @@ public sealed class SerialDeviceTests : IDisposable
     {
         _main.D800.ComPortName = _line.A;
         var cut = _ctx.Render<D800>();
-        cut.FindAll("input[type=number]")[0].Change("6");
+        cut.InvokeAsync(() => cut.FindAll("input[type=number]")[0].Change("6")).Wait();
         Click(cut, "Test");
         cut.WaitForAssertion(() => Assert.False(_main.D800.EnableTest), TimeSpan.FromSeconds(5));
         Assert.Equal(6, _main.D800.TestCount.Value);
@@ -69,7 +70,7 @@ public sealed class SerialDeviceTests : IDisposable
         _main.HotWater.ComPortName = _line.A;
         var cut = _ctx.Render<TA11622>();
         // SiteId 1 of the hot-water unit only; the scale's ids stay 1 and 2.
-        cut.FindAll("input[type=number]")[0].Change("3");
+        cut.InvokeAsync(() => cut.FindAll("input[type=number]")[0].Change("3")).Wait();
         Assert.DoesNotContain(cut.FindAll("button"), b => b.TextContent.Trim() == "GetSiteId 1");
 
         Click(cut, "GetSiteId 3");
@@ -84,7 +85,7 @@ public sealed class SerialDeviceTests : IDisposable
         Assert.True(_main.HotWater.GetSiteId(7, out var id));
         Assert.Equal(7, id);
 
-        cut.FindAll("input[type=number]")[0].Change("7");
+        cut.InvokeAsync(() => cut.FindAll("input[type=number]")[0].Change("7")).Wait();
         Click(cut, "GetIOState 7");
         Assert.Equal(5, _main.HotWater.IOStateValue[7].Inputs);
         cut.WaitForAssertion(() => Assert.Contains("In 0000000000000101", cut.Markup));
