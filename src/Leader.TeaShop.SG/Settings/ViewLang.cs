@@ -103,7 +103,10 @@ namespace Microsoft.Extensions.DependencyInjection
                 {
                     lock (this)
                     {
-                        if (_texts == null || _dataPath != SQLiteInit.DataPath)
+                        // As ConfigDb.Rows: the folder is taken before the read, so that a change
+                        // during the read makes the next call read again.
+                        var path = SQLiteInit.DataPath;
+                        if (_texts == null || _dataPath != path)
                         {
                             var texts = new ConcurrentDictionary<(string, string, int), string>();
                             using var db = Open();
@@ -112,7 +115,7 @@ namespace Microsoft.Extensions.DependencyInjection
                             while (reader.Read())
                                 texts[(reader.GetString(0), reader.GetString(1), reader.GetInt32(2))] = reader.GetString(3);
                             _texts = texts;
-                            _dataPath = SQLiteInit.DataPath;
+                            _dataPath = path;
                         }
                         return _texts;
                     }
