@@ -154,11 +154,7 @@ public class ItemsTests : PageContext
     [Fact]
     public void Pictures_are_listed_uploaded_chosen_and_deleted()
     {
-        // The page lowercases its picture urls, which Windows takes as the same path; on this
-        // file system the upload folder is reached under both spellings.
-        var upload = Path.Combine(WebRoot, "images/items/upload");
-        Directory.CreateDirectory(upload);
-        if (!OperatingSystem.IsWindows()) Directory.CreateSymbolicLink(Path.Combine(WebRoot, "images/items/Upload"), upload);
+        var upload = Path.Combine(WebRoot, "images/items/Upload");
         Open();
         Click(0, "edit");
         Assert.Equal(["images/items/drink_default.png"], Listed);
@@ -167,15 +163,15 @@ public class ItemsTests : PageContext
 
         Upload(Picture("cup.png", 512000));
         Assert.True(File.Exists(Path.Combine(upload, "cup.png")));
-        Assert.Contains("images/items/upload/cup.png", Listed);
+        Assert.Contains("images/items/Upload/cup.png", Listed);
 
-        Click(() => Detail(0).QuerySelectorAll("button.btn-outline-info").First(b => b.InnerHtml.Contains("upload/cup.png")));
-        Assert.Equal("images/items/upload/cup.png", Rows[0].PictureFile);
+        Click(() => Detail(0).QuerySelectorAll("button.btn-outline-info").First(b => b.InnerHtml.Contains("Upload/cup.png")));
+        Assert.Equal("images/items/Upload/cup.png", Rows[0].PictureFile);
 
         Click(() => Detail(0).QuerySelector("button.btn-outline-danger"));
         cut.WaitForAssertion(() => Assert.False(File.Exists(Path.Combine(upload, "cup.png"))));
         cut.Render();
-        Assert.DoesNotContain("images/items/upload/cup.png", Listed);
+        Assert.DoesNotContain("images/items/Upload/cup.png", Listed);
     }
 
     [Fact]

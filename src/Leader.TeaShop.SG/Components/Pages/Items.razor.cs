@@ -261,9 +261,9 @@ public partial class Items : ComponentBaseEx
         foreach (var file in GetImageFiles(_ImagePaths))
         {
             // Turns a file path under the web root into a forward-slash URL, e.g.
-            // wwwroot\images\items\a.png becomes images/items/a.png, then lowercases it.
+            // wwwroot\images\items\a.png becomes images/items/a.png.
             string file_url=Path.GetRelativePath( host.WebRootPath, file.FullName).Replace( Path.DirectorySeparatorChar,'/');
-            yield return file_url.ToLower();
+            yield return file_url;
         }
     }
     private IEnumerable<FileInfo> GetImageFiles(IEnumerable<DirectoryInfo> Paths)
@@ -300,7 +300,7 @@ public partial class Items : ComponentBaseEx
         {
             if (count == 0)
             {
-                file_path = Path.Combine(path, src.Name);
+                file_path = Path.Combine(path, Path.GetFileName(src.Name));
             }
             else
             {
