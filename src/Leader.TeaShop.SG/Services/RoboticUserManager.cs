@@ -111,11 +111,13 @@ CREATE TABLE IF NOT EXISTS 'Claims' (Name TEXT,Type TEXT,Value TEXT);Select * fr
                 claims.AddRow(RoboticClaim.PasswordEffect, validator.BeginTime?.ToString("yy-MM-dd HH:mm:ss"));
                 claims.AddRow(RoboticClaim.PasswordExpire, validator.ExpirationTime?.ToString("yy-MM-dd HH:mm:ss"));
 
-                // Every stored claim row for this role is deleted. The bulk copy then writes only
-                // rows in the Added state.
-                await using (var cmd = connect.CreateCommand("Delete from Claims Where Name = @id"))
+                // The role's stored effect and expiry rows are deleted; its other claims stay. The
+                // bulk copy then writes only rows in the Added state.
+                await using (var cmd = connect.CreateCommand("Delete from Claims Where Name = @id and Type in (@effect, @expire)"))
                 {
                     cmd.Parameters.AddWithValue("id", validator.RoleId);
+                    cmd.Parameters.AddWithValue("effect", RoboticClaim.PasswordEffect);
+                    cmd.Parameters.AddWithValue("expire", RoboticClaim.PasswordExpire);
                     await cmd.ExecuteNonQueryAsync(cancellationToken);
                 }
 

@@ -1,3 +1,4 @@
+using System.Data.SQLite;
 using System.Security.Claims;
 using Auth.Identity;
 using Auth.Models;
@@ -129,9 +130,13 @@ public class SignInTests : IDisposable
     [Fact]
     public async Task A_Timer_bounds_when_the_roles_password_is_in_force()
     {
+        await using (var db = ctx.Services.GetRequiredService<TeaShopDB>().OpenDb())
+            await db.ExecuteNonQueryAsync("Insert into Claims (Name, Type, Value) values (2, 'Note', 'kept')", null);
         var timer = new PasswordValidator { RoleId = 2, PasswordType = PasswordType.Timer, BeginTime = DateTime.Now.AddHours(1) };
         await users.AddPasswordValidatorAsync(timer, default);
         Assert.Equal(UserManager<User>.WrongPassword, Submit("admin", "admin1234"));
+        // The role's other claims stay.
+        Assert.Equal("kept", (await users.FindByIdAsync(2)).Roles.Single().Claims.Single().Values["Note"]);
 
         // A new Timer replaces the old one's claims.
         timer.BeginTime = DateTime.Now.AddHours(-1);
