@@ -113,11 +113,11 @@ namespace Leader.Services
             => SetDevice($"D{index}", value);
         /// <summary>
         /// Splits the value into low and high 16-bit words written to D{index} and D{index+1}. For
-        /// example 70000 gives [4464, 1]. For negative values the remainder and quotient are
-        /// negative too.
+        /// example 70000 gives [4464, 1]. A negative value gives its two's-complement halves, so -1
+        /// gives [65535, -1].
         /// </summary>
         public Leader.PLC.ErrorCode SetD32(int index, int value)
-            => Exec(act => Leader.PLC.ActControl.WriteDeviceBlock(act, $"D{index}", [value % 65536, value / 65536]));
+            => Exec(act => Leader.PLC.ActControl.WriteDeviceBlock(act, $"D{index}", [value & 0xFFFF, value >> 16]));
 
         public long ReadTime { get; private set; }
 
@@ -196,6 +196,11 @@ namespace Leader.Services
 
                     if (ok)
                         return r;
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError(ex, ex.Message);
+                    r = Leader.PLC.ErrorCode.Error;
                 }
                 finally
                 {

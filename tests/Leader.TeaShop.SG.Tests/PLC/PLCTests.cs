@@ -49,6 +49,9 @@ public class PLCTests
         plc.SetDevice("S", 630, 1);
         plc.SetD(101, 7);
         plc.SetD(PLCStation.GetD_Index(19, 49), 1234);
+        // A 32-bit value is written as its low and high words.
+        Assert.Equal(ErrorCode.Success, plc.SetD32(110, -70000));
+        Assert.Equal(-70000, ReadD(111) << 16 | ReadD(110));
         await Until(() => plc.M_Values.GetValueOrDefault(200)?.Value == 1 && plc.S_Values.GetValueOrDefault(630)?.Value == 1
             && plc.data_D0100[1] == 7 && plc.Stations[19][49] == 1234);
         Assert.Equal(0, plc.M_Values[199].Value);

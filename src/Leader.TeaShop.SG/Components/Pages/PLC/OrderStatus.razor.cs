@@ -188,7 +188,7 @@ namespace Leader.Components.Pages.PLC
       }
 
       // Columns whose Property is "-1" are labels and cannot be selected.
-      if (args.Column.Property == "-1") return;
+      if (args.Column.Property == "-1") { select_Cell = null; return; }
       select_Cell = args;
       // A data column's Property holds its station number.
       if (select_Cell.Column.Property.ToInt32(out int result))

@@ -288,7 +288,7 @@ namespace Leader.Components.Pages.PLC
                 select_Cell = null;
                 return;
             }
-            if (args.Column.Property == "-1") return;
+            if (args.Column.Property == "-1") { select_Cell = null; return; }
             select_Cell = args;
 
             // Property is parsed back to the station number. Only a successful parse sets a
