@@ -175,12 +175,11 @@ namespace Leader
                 if (Environment.OSVersion.Version.Major < 10 || 
                     (Environment.OSVersion.Version.Major == 10 && Environment.OSVersion.Version.Build < 17763))
                 {
-                    // The environment is created with an explicit user data folder. The creation
-                    // is waited for synchronously because a constructor cannot await.
+                    // The environment is created with an explicit user data folder when the
+                    // Source below starts it; waiting for it here would block the message loop
+                    // that completes the creation.
                     string userDataFolder = WebViewPath.GetPath();
-                    var task = CoreWebView2Environment.CreateAsync(userDataFolder:userDataFolder);
-                    task.Wait();
-                    webView.EnsureCoreWebView2Async(task.Result);
+                    webView.CreationProperties = new CoreWebView2CreationProperties { UserDataFolder = userDataFolder };
                     _logger.LogInformation("WebView init..." + userDataFolder);
                 }
             }
@@ -206,8 +205,7 @@ namespace Leader
                             view.CoreWebView2.Settings.IsSwipeNavigationEnabled = false;
                             view.CoreWebView2.Settings.AreDefaultContextMenusEnabled = false;
                             view.CoreWebView2.Settings.IsPinchZoomEnabled = false;
-                            if (Environment.OSVersion.Version.Major >= 6 &&
-                                Environment.OSVersion.Version.Minor >= 3)
+                            if (Environment.OSVersion.Version >= new Version(6, 3))
                             {
                                 view.CoreWebView2.Settings.IsReputationCheckingRequired = false;
                                 view.CoreWebView2.Settings.IsNonClientRegionSupportEnabled = false;
@@ -338,7 +336,8 @@ namespace Leader
             StartPosition = FormStartPosition.Manual;
             Location = screen.Bounds.Location;
             WindowState = state;
-            ShowAsync();
+            // Show alone: the window keeps the opacity and taskbar entry the constructor gave it.
+            Show();
         }
     }
 }
