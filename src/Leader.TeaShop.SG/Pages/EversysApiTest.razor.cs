@@ -39,7 +39,7 @@ namespace Leader.Pages
             "LD_BLUE.JPG",
             "ld_blueSelect.jpg",
             "LD_GRAY.jpg",
-            "ld_graySelect.kpg",
+            "ld_graySelect.jpg",
             "LD_RED.JPG",
             "ld_redSelect.jpg"
         };

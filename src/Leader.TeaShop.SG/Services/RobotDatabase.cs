@@ -46,7 +46,8 @@ public abstract class RobotDatabase : IProxyService
     {
         if (data == null)
         {
-            return _stateCache.Remove(key);
+            lock (_stateCache)
+                return _stateCache.Remove(key);
         }
         lock (_stateCache)
         {
