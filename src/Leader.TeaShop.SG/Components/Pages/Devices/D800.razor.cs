@@ -100,7 +100,7 @@ public class D800 : ComponentBaseEx
         builder.OpenElement(45, "div");
         builder.AddAttribute(46, "class", "input-group");
 
-        builder.OpenComponent<RadzenSwitchButton>(47);
+        builder.OpenComponent<RadzenToggleButton>(47);
         builder.AddComponentParameter(48, "Text", "Test");
         builder.AddComponentParameter(49, "Value", main.D800.EnableTest);
         builder.AddComponentParameter(50, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => main.D800.EnableTest = value));
