@@ -26,12 +26,12 @@ public class Devices : ComponentBase
         _page.eversysApi = obj;
     }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<Accordion>(0);
+        builder.OpenComponent<Accordion>(0);
         // AlwaysOpen lets several device panels stay expanded at once.
-        __builder.AddComponentParameter(1, "AlwaysOpen", true);
-        __builder.AddComponentParameter(2, "ChildContent", (RenderFragment)(items =>
+        builder.AddComponentParameter(1, "AlwaysOpen", true);
+        builder.AddComponentParameter(2, "ChildContent", (RenderFragment)(items =>
         {
             AddItem<EversysApiTest1>(items, 0, "Eversys #1", false);
             AddItem<EversysApiTest2>(items, 10, "Eversys #2", false);
@@ -39,7 +39,7 @@ public class Devices : ComponentBase
             // The water heater item is added with hidden set, so it is not shown by default.
             AddItem<TA11622>(items, 30, "熱水器     ", true);
         }));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 
     /// <summary>
@@ -78,11 +78,11 @@ public class EversysApiTest1 : ComponentBase
         base.OnAfterRender(firstRender);
     }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<EversysApiTest>(0);
-        __builder.AddComponentReferenceCapture(1, value => _page1 = (EversysApiTest)value);
-        __builder.CloseComponent();
+        builder.OpenComponent<EversysApiTest>(0);
+        builder.AddComponentReferenceCapture(1, value => _page1 = (EversysApiTest)value);
+        builder.CloseComponent();
     }
 }
 
@@ -101,11 +101,11 @@ public class EversysApiTest2 : ComponentBase
 
     }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<EversysApiTest>(0);
-        __builder.AddComponentReferenceCapture(1, value => _page2 = (EversysApiTest)value);
-        __builder.CloseComponent();
+        builder.OpenComponent<EversysApiTest>(0);
+        builder.AddComponentReferenceCapture(1, value => _page2 = (EversysApiTest)value);
+        builder.CloseComponent();
     }
 }
 

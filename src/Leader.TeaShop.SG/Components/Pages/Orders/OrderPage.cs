@@ -34,8 +34,8 @@ public class OrderPage : ComponentBaseEx
 
     public override bool IsPage { get; set; } = false;
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.AddContent(0, ChildContent);
+        builder.AddContent(0, ChildContent);
     }
 }

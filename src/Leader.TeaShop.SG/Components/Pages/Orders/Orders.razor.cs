@@ -20,7 +20,7 @@ namespace Leader.Components.Pages.Orders;
 /// d-none class, so switching steps is a class toggle rather than a remount.
 /// </summary>
 [Route("/Orders")]
-[LayoutAttribute(typeof(Leader.Components.Layout.EmptyLayout))]
+[Layout(typeof(Leader.Components.Layout.EmptyLayout))]
 public class Orders : ComponentBaseEx
 {
     public const string LangPath = "/TeaShop/Orders";
@@ -148,31 +148,31 @@ public class Orders : ComponentBaseEx
         return $"background-image: url('images/orders/{name}');";
     }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // Set on every render so lookups through lang resolve under this page's path even if
         // another component changed it.
         lang.Path = LangPath;
 
-        __builder.OpenComponent<SectionContent>(0);
-        __builder.AddComponentParameter(1, "SectionName", "head1");
+        builder.OpenComponent<SectionContent>(0);
+        builder.AddComponentParameter(1, "SectionName", "head1");
         // Stylesheets go into the "head1" section; "head2" is given no content.
-        __builder.AddComponentParameter(2, "ChildContent", (RenderFragment)RenderHead);
-        __builder.CloseComponent();
+        builder.AddComponentParameter(2, "ChildContent", (RenderFragment)RenderHead);
+        builder.CloseComponent();
 
-        __builder.OpenComponent<SectionContent>(3);
-        __builder.AddComponentParameter(4, "SectionName", "head2");
-        __builder.CloseComponent();
+        builder.OpenComponent<SectionContent>(3);
+        builder.AddComponentParameter(4, "SectionName", "head2");
+        builder.CloseComponent();
 
-        __builder.OpenElement(5, "div");
-        __builder.AddAttribute(6, "class", "root " + css_lang);
-        __builder.AddAttribute(7, "style", bg("background.jpg"));
+        builder.OpenElement(5, "div");
+        builder.AddAttribute(6, "class", "root " + css_lang);
+        builder.AddAttribute(7, "style", bg("background.jpg"));
         // Cascades this component so each OrderPage receives it as Parent and can set CurrentStep.
-        __builder.OpenComponent<CascadingValue<Orders>>(8);
-        __builder.AddComponentParameter(9, "Value", this);
-        __builder.AddComponentParameter(10, "ChildContent", (RenderFragment)RenderPages);
-        __builder.CloseComponent();
-        __builder.CloseElement();
+        builder.OpenComponent<CascadingValue<Orders>>(8);
+        builder.AddComponentParameter(9, "Value", this);
+        builder.AddComponentParameter(10, "ChildContent", (RenderFragment)RenderPages);
+        builder.CloseComponent();
+        builder.CloseElement();
     }
 
     void RenderHead(RenderTreeBuilder head)
