@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Radzen;
 using Radzen.Blazor;
-using System.Collections;
 using System.Globalization;
 using System.IO.Ports;
 using System.Linq.Expressions;
@@ -22,7 +21,7 @@ public class D800 : ComponentBaseEx
     {
         // Settings are written back through main.D800 inside each callback rather than through
         // this local, so a change applies to whatever service main holds at click time.
-        var port = (ModBus_RTUService)main.D800;
+        var port = main.D800;
 
         // Sequence numbers are fixed literals, not counters; Blazor diffs the tree by these
         // numbers, so each must stay unique and stable across renders, and inserting an element
@@ -46,9 +45,9 @@ public class D800 : ComponentBaseEx
 
         builder.OpenComponent<RadzenDropDown<string>>(10);
         builder.AddComponentParameter(11, "Style", "width: 100px;");
-        builder.AddComponentParameter(12, "Data", (IEnumerable)SerialPortBase.ComPorts);
+        builder.AddComponentParameter(12, "Data", SerialPortBase.ComPorts);
         builder.AddComponentParameter(13, "Value", port.ComPortName);
-        builder.AddComponentParameter(14, "ValueChanged", EventCallback.Factory.Create<string>(this, value => ((ModBus_RTUService)main.D800).ComPortName = value));
+        builder.AddComponentParameter(14, "ValueChanged", EventCallback.Factory.Create<string>(this, value => main.D800.ComPortName = value));
         // ValueExpression is required by Radzen inputs to name the bound member; it is never
         // evaluated to write.
         builder.AddComponentParameter(15, "ValueExpression", (Expression<Func<string>>)(() => main.D800.ComPortName));
@@ -56,17 +55,17 @@ public class D800 : ComponentBaseEx
 
         builder.OpenComponent<RadzenDropDown<int>>(16);
         builder.AddComponentParameter(17, "Style", "width: 100px;");
-        builder.AddComponentParameter(18, "Data", (IEnumerable)SerialPortBase.BaudRates);
+        builder.AddComponentParameter(18, "Data", SerialPortBase.BaudRates);
         builder.AddComponentParameter(19, "Value", port.BaudRate);
-        builder.AddComponentParameter(20, "ValueChanged", EventCallback.Factory.Create<int>(this, value => ((ModBus_RTUService)main.D800).BaudRate = value));
+        builder.AddComponentParameter(20, "ValueChanged", EventCallback.Factory.Create<int>(this, value => main.D800.BaudRate = value));
         builder.AddComponentParameter(21, "ValueExpression", (Expression<Func<int>>)(() => main.D800.BaudRate));
         builder.CloseComponent();
 
         builder.OpenComponent<RadzenDropDown<Parity>>(22);
         builder.AddComponentParameter(23, "Style", "width: 100px;");
-        builder.AddComponentParameter(24, "Data", (IEnumerable)Enum.GetValues<Parity>());
+        builder.AddComponentParameter(24, "Data", Enum.GetValues<Parity>());
         builder.AddComponentParameter(25, "Value", port.Parity);
-        builder.AddComponentParameter(26, "ValueChanged", EventCallback.Factory.Create<Parity>(this, value => ((ModBus_RTUService)main.D800).Parity = value));
+        builder.AddComponentParameter(26, "ValueChanged", EventCallback.Factory.Create<Parity>(this, value => main.D800.Parity = value));
         builder.AddComponentParameter(27, "ValueExpression", (Expression<Func<Parity>>)(() => main.D800.Parity));
         builder.CloseComponent();
 
@@ -76,15 +75,15 @@ public class D800 : ComponentBaseEx
         builder.AddComponentParameter(30, "Min", (decimal?)5);
         builder.AddComponentParameter(31, "Max", (decimal?)8);
         builder.AddComponentParameter(32, "Value", port.DataBits);
-        builder.AddComponentParameter(33, "ValueChanged", EventCallback.Factory.Create<int>(this, value => ((ModBus_RTUService)main.D800).DataBits = value));
+        builder.AddComponentParameter(33, "ValueChanged", EventCallback.Factory.Create<int>(this, value => main.D800.DataBits = value));
         builder.AddComponentParameter(34, "ValueExpression", (Expression<Func<int>>)(() => main.D800.DataBits));
         builder.CloseComponent();
 
         builder.OpenComponent<RadzenDropDown<StopBits>>(35);
         builder.AddComponentParameter(36, "Style", "width: 100px;");
-        builder.AddComponentParameter(37, "Data", (IEnumerable)Enum.GetValues<StopBits>());
+        builder.AddComponentParameter(37, "Data", Enum.GetValues<StopBits>());
         builder.AddComponentParameter(38, "Value", port.StopBits);
-        builder.AddComponentParameter(39, "ValueChanged", EventCallback.Factory.Create<StopBits>(this, value => ((ModBus_RTUService)main.D800).StopBits = value));
+        builder.AddComponentParameter(39, "ValueChanged", EventCallback.Factory.Create<StopBits>(this, value => main.D800.StopBits = value));
         builder.AddComponentParameter(40, "ValueExpression", (Expression<Func<StopBits>>)(() => main.D800.StopBits));
         builder.CloseComponent();
 
@@ -136,7 +135,7 @@ public class D800 : ComponentBaseEx
         builder.AddAttribute(65, "style", "width: 70px");
         builder.AddAttribute(66, "value", BindConverter.FormatValue(port.SiteId1, CultureInfo.InvariantCulture));
         // Any int is accepted here; the range of a valid station address is left to the service.
-        builder.AddAttribute(67, "onchange", EventCallback.Factory.CreateBinder(this, (int value) => ((ModBus_RTUService)main.D800).SiteId1 = value, port.SiteId1, CultureInfo.InvariantCulture));
+        builder.AddAttribute(67, "onchange", EventCallback.Factory.CreateBinder(this, (int value) => main.D800.SiteId1 = value, port.SiteId1, CultureInfo.InvariantCulture));
         builder.SetUpdatesAttributeName("value");
         builder.CloseElement();
 
@@ -147,7 +146,7 @@ public class D800 : ComponentBaseEx
         builder.AddAttribute(71, "type", "number");
         builder.AddAttribute(72, "style", "width: 70px");
         builder.AddAttribute(73, "value", BindConverter.FormatValue(port.SiteId2, CultureInfo.InvariantCulture));
-        builder.AddAttribute(74, "onchange", EventCallback.Factory.CreateBinder(this, (int value) => ((ModBus_RTUService)main.D800).SiteId2 = value, port.SiteId2, CultureInfo.InvariantCulture));
+        builder.AddAttribute(74, "onchange", EventCallback.Factory.CreateBinder(this, (int value) => main.D800.SiteId2 = value, port.SiteId2, CultureInfo.InvariantCulture));
         builder.SetUpdatesAttributeName("value");
         builder.CloseElement();
 
@@ -180,14 +179,13 @@ public class D800 : ComponentBaseEx
             builder.OpenElement(80, "td");
             // A station with no reading yet shows 0, so 0 here can mean either "not read" or a
             // real zero weight.
-            builder.AddContent(81, ((IReadOnlyDictionary<int, double>)main.D800.Scales).GetValueOrDefault(siteId));
+            builder.AddContent(81, main.D800.Scales.GetValueOrDefault(siteId));
             builder.CloseElement();
 
             builder.OpenElement(82, "td");
             builder.AddAttribute(83, "class", "pre");
-            // The cast to object lets the null-conditional give null for a missing reply, which
-            // AddContent renders as nothing.
-            builder.AddContent(84, ((object)port.GetMsg(siteId, "ReadScale"))?.ToString());
+            // A missing reply is null, which AddContent renders as nothing.
+            builder.AddContent(84, port.GetMsg(siteId, "ReadScale"));
             builder.CloseElement();
 
             builder.CloseElement();
@@ -212,7 +210,7 @@ public class D800 : ComponentBaseEx
 
             builder.OpenElement(91, "td");
             builder.AddAttribute(92, "class", "pre");
-            builder.AddContent(93, ((object)port.GetMsg(siteId, "Clear"))?.ToString());
+            builder.AddContent(93, port.GetMsg(siteId, "Clear"));
             builder.CloseElement();
 
             builder.CloseElement();
