@@ -82,8 +82,8 @@ namespace Leader.Pages
         /// </summary>
         string GetResult(string key)
         {
-            results.TryGetValue(key, out var __result);
-            return __result;
+            results.TryGetValue(key, out var result);
+            return result;
         }
 
         /// <summary>
@@ -104,16 +104,16 @@ namespace Leader.Pages
             // Query pattern used throughout: the service returns success as a bool and fills the
             // out value. On success the value is shown as indented JSON with enum names, otherwise
             // the literal "<Error>".
-            if (eversysApi.GetVersion(out var __result))
-                results[nameof(GetVersion)] = JsonConvert.SerializeObject(__result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
+            if (eversysApi.GetVersion(out var result))
+                results[nameof(GetVersion)] = JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
             else
                 results[nameof(GetVersion)] = "<Error>";
         }
         void GetStatus()
         {
             ClearResult(nameof(GetStatus));
-            if (eversysApi.GetStatus(out var __result))
-                results[nameof(GetStatus)] = JsonConvert.SerializeObject(__result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
+            if (eversysApi.GetStatus(out var result))
+                results[nameof(GetStatus)] = JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
             else
                 results[nameof(GetStatus)] = "<Error>";
         }
@@ -197,8 +197,8 @@ namespace Leader.Pages
         void GetRequests()
         {
             ClearResult(nameof(GetRequests));
-            if (eversysApi.GetRequests(out var __result))
-                results[nameof(GetRequests)] = JsonConvert.SerializeObject(__result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
+            if (eversysApi.GetRequests(out var result))
+                results[nameof(GetRequests)] = JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
             else
                 results[nameof(GetRequests)] = "<Error>";
         }
@@ -227,8 +227,8 @@ namespace Leader.Pages
         void GetInfoMessages()
         {
             ClearResult(nameof(GetInfoMessages));
-            if (eversysApi.GetInfoMessages(out var __result))
-                results[nameof(GetInfoMessages)] = JsonConvert.SerializeObject(__result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
+            if (eversysApi.GetInfoMessages(out var result))
+                results[nameof(GetInfoMessages)] = JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
             else
                 results[nameof(GetInfoMessages)] = "<Error>";
         }
@@ -240,16 +240,16 @@ namespace Leader.Pages
         void GetProductDump()
         {
             ClearResult(nameof(GetProductDump));
-            if (eversysApi.GetProductDump(out var __result))
-                results[nameof(GetProductDump)] = JsonConvert.SerializeObject(__result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
+            if (eversysApi.GetProductDump(out var result))
+                results[nameof(GetProductDump)] = JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
             else
                 results[nameof(GetProductDump)] = "<Error>";
         }
         void GetSensorValues()
         {
             ClearResult(nameof(GetSensorValues));
-            if (eversysApi.GetSensorValues(out var __result))
-                results[nameof(GetSensorValues)] = JsonConvert.SerializeObject(__result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
+            if (eversysApi.GetSensorValues(out var result))
+                results[nameof(GetSensorValues)] = JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
             else
                 results[nameof(GetSensorValues)] = "<Error>";
         }
@@ -269,8 +269,8 @@ namespace Leader.Pages
             ClearResult(nameof(GetProductParameters));
             // Side and product id are both taken from the page fields. The service receives them
             // after the out parameter.
-            if (eversysApi.GetProductParameters(out var __result, GetProductParameters_side, GetProductParameters_productId))
-                results[nameof(GetProductParameters)] = JsonConvert.SerializeObject(__result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
+            if (eversysApi.GetProductParameters(out var result, GetProductParameters_side, GetProductParameters_productId))
+                results[nameof(GetProductParameters)] = JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
             else
                 results[nameof(GetProductParameters)] = "<Error>";
 
@@ -278,8 +278,8 @@ namespace Leader.Pages
         void GetMachineCounters()
         {
             ClearResult(nameof(GetMachineCounters));
-            if (eversysApi.GetMachineCounters(out var __result))
-                results[nameof(GetMachineCounters)] = JsonConvert.SerializeObject(__result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
+            if (eversysApi.GetMachineCounters(out var result))
+                results[nameof(GetMachineCounters)] = JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
             else
                 results[nameof(GetMachineCounters)] = "<Error>";
         }
@@ -298,8 +298,8 @@ namespace Leader.Pages
             ClearResult(nameof(GetBlockedScreenState));
 
             // Unlike the other queries, this state is shown with ToString rather than JSON.
-            if (eversysApi.GetBlockedScreenState(out var __result))
-                results[nameof(GetBlockedScreenState)] = __result.ToString();
+            if (eversysApi.GetBlockedScreenState(out var result))
+                results[nameof(GetBlockedScreenState)] = result.ToString();
             else
                 results[nameof(GetBlockedScreenState)] = "<Error>";
         }
@@ -333,8 +333,8 @@ namespace Leader.Pages
             ClearResult(nameof(GetCustomScreenState));
             // The service method is GetCustomScreenState2, but the result is stored under this
             // method's name so the page finds it in the GetCustomScreenState slot.
-            if (eversysApi.GetCustomScreenState2(out var __result))
-                results[nameof(GetCustomScreenState)] = JsonConvert.SerializeObject(__result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
+            if (eversysApi.GetCustomScreenState2(out var result))
+                results[nameof(GetCustomScreenState)] = JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
             else
                 results[nameof(GetCustomScreenState)] = "<Error>";
         }
@@ -354,16 +354,16 @@ namespace Leader.Pages
         void GetSelectorProduct()
         {
             ClearResult(nameof(GetSelectorProduct));
-            if (eversysApi.GetSelectorProduct(out var __result, GetSelectorProduct_side))
-                results[nameof(GetSelectorProduct)] = JsonConvert.SerializeObject(__result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
+            if (eversysApi.GetSelectorProduct(out var result, GetSelectorProduct_side))
+                results[nameof(GetSelectorProduct)] = JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
             else
                 results[nameof(GetSelectorProduct)] = "<Error>";
         }
         void GetSerialNumbers()
         {
             ClearResult(nameof(GetSerialNumbers));
-            if (eversysApi.GetSerialNumbers(out var __result))
-                results[nameof(GetSerialNumbers)] = JsonConvert.SerializeObject(__result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
+            if (eversysApi.GetSerialNumbers(out var result))
+                results[nameof(GetSerialNumbers)] = JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
             else
                 results[nameof(GetSerialNumbers)] = "<Error>";
         }
@@ -374,8 +374,8 @@ namespace Leader.Pages
             // The date text box is parsed as ApiDateTime. On success the machine's reply is shown
             // as JSON, not the value that was sent.
             var objApiDateTime = JsonConvert.DeserializeObject<ApiDateTime>(SetDateTime_datetime);
-            if (eversysApi.SetDateTime(objApiDateTime, out var __result))
-                results[nameof(SetDateTime)] = JsonConvert.SerializeObject(__result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
+            if (eversysApi.SetDateTime(objApiDateTime, out var result))
+                results[nameof(SetDateTime)] = JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
             else
                 results[nameof(SetDateTime)] = "<Error>";
         }
@@ -384,16 +384,16 @@ namespace Leader.Pages
         void GetDateTime()
         {
             ClearResult(nameof(GetDateTime));
-            if (eversysApi.GetDateTime(out var __result))
-                results[nameof(GetDateTime)] = JsonConvert.SerializeObject(__result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
+            if (eversysApi.GetDateTime(out var result))
+                results[nameof(GetDateTime)] = JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
             else
                 results[nameof(GetDateTime)] = "<Error>";
         }
         void GetRinseDump()
         {
             ClearResult(nameof(GetRinseDump));
-            if (eversysApi.GetRinseDump(out var __result))
-                results[nameof(GetRinseDump)] = JsonConvert.SerializeObject(__result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
+            if (eversysApi.GetRinseDump(out var result))
+                results[nameof(GetRinseDump)] = JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.Indented, jsonSettings);
             else
                 results[nameof(GetRinseDump)] = "<Error>";
         }
@@ -422,12 +422,12 @@ namespace Leader.Pages
         {
             protected override JsonContract CreateContract(Type objectType)
             {
-                var __result = base.CreateContract(objectType);
+                var result = base.CreateContract(objectType);
                 // The check is made per contract, so enum-typed properties nested inside result
                 // objects are covered as well.
                 if (objectType.IsEnum)
-                    __result.Converter = new StringEnumConverter();
-                return __result;
+                    result.Converter = new StringEnumConverter();
+                return result;
             }
             protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
             {
