@@ -30,7 +30,7 @@ public class Program
             // Visual styles and the DPI mode must be set before any form is created, including the
             // MainWindow singleton.
             ApplicationConfiguration.Initialize();
-            var builder = WebApplication_.CreateBuilder(args, true, false);
+            var builder = LeaderWebApplication.CreateBuilder(args, true, false);
             builder.Services.AddSingleton<MainWindow>();
             builder.Services.AddSingleton<MainService>();
             builder.Services.AddSingleton<TeaShopDB>();

@@ -19,7 +19,7 @@ public static class TestServices
     {
         SQLiteInit.DataPath = dataPath ?? Directory.CreateTempSubdirectory("leader-tests-").FullName;
         LogFiles.Folder = Path.Combine(SQLiteInit.DataPath, "Logs");
-        var builder = WebApplication_.CreateBuilder([], true, false);
+        var builder = LeaderWebApplication.CreateBuilder([], true, false);
         var b = builder.Services;
         b.AddSingleton<MainService>();
         b.AddSingleton<TeaShopDB>();

@@ -10,7 +10,7 @@ namespace Leader;
 /// Builds the program's WebApplicationBuilder with what Program does not register but the pages
 /// inject.
 /// </summary>
-public static class WebApplication_
+public static class LeaderWebApplication
 {
     /// <param name="interactiveServer">Razor components run interactively on the server (else they
     /// only render statically).</param>
