@@ -63,7 +63,8 @@ public class Program
                 r.Close();
             }
             
-            var db = App.Services.GetService<TeaShopDB>();
+            // Made at start, so a new database gets its schema before the first page asks for it.
+            App.Services.GetService<TeaShopDB>();
             App.UseLogView();
             App.UseSwagger();
             App.UseSwaggerUI();
