@@ -70,7 +70,7 @@ namespace Leader.Services
             }
         }
 
-        public Dictionary<string, TimeSpan> ReadTime2 = [];
+        public Dictionary<string, TimeSpan> BlockReadTimes = [];
 
         public Dictionary<int, Leader.PLC.M_Value> M_Values { get; } = [];
         public Dictionary<int, Leader.PLC.M_Value> X_Values { get; } = [];
@@ -222,7 +222,7 @@ namespace Leader.Services
                 if (busy)
                 {
                     err = Leader.PLC.ErrorCode.Success;
-                    ReadTime2[device] = TimeSpan.Zero;
+                    BlockReadTimes[device] = TimeSpan.Zero;
                 }
                 else
                 {
@@ -230,7 +230,7 @@ namespace Leader.Services
                     if (err != Leader.PLC.ErrorCode.Success)
                         return false;
                     totalReadTime += readTime;
-                    ReadTime2[device] = readTime;
+                    BlockReadTimes[device] = readTime;
 
                     // Copies the raw words straight into the struct. This depends on PLCStation's
                     // memory layout matching PLCStation.Size ints read from the controller.
@@ -247,7 +247,7 @@ namespace Leader.Services
                 if (busy)
                 {
                     err = Leader.PLC.ErrorCode.Success;
-                    ReadTime2[device] = TimeSpan.Zero;
+                    BlockReadTimes[device] = TimeSpan.Zero;
                 }
                 else
                 {
@@ -255,7 +255,7 @@ namespace Leader.Services
                     if (err != Leader.PLC.ErrorCode.Success)
                         return false;
                     totalReadTime += readTime;
-                    ReadTime2[device] = readTime;
+                    BlockReadTimes[device] = readTime;
                 }
             return err == Leader.PLC.ErrorCode.Success;
         }
@@ -287,7 +287,7 @@ namespace Leader.Services
         }
 
         /// <summary>
-        /// The caller's name is the key in ReadTime2, so M1, M2 and M3 each get their own timing
+        /// The caller's name is the key in BlockReadTimes, so M1, M2 and M3 each get their own timing
         /// entry.
         /// </summary>
         bool ReadPLC_Reg(Leader.PLC.IActControl act, out Leader.PLC.ErrorCode err, ref TimeSpan totalReadTime, string type, int begin, int length, [CallerMemberName] string caller = null!)
@@ -310,7 +310,7 @@ namespace Leader.Services
                     else return true;
                     if (err == Leader.PLC.ErrorCode.Success)
                     {
-                        ReadTime2[caller] = time;
+                        BlockReadTimes[caller] = time;
                         totalReadTime += time;
                         return true;
                     }

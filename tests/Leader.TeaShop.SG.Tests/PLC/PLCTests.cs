@@ -55,7 +55,7 @@ public class PLCTests
         await Until(() => plc.M_Values.GetValueOrDefault(200)?.Value == 1 && plc.S_Values.GetValueOrDefault(630)?.Value == 1
             && plc.data_D0100[1] == 7 && plc.Stations[19][49] == 1234);
         Assert.Equal(0, plc.M_Values[199].Value);
-        Assert.Contains("D3950", plc.ReadTime2.Keys);
+        Assert.Contains("D3950", plc.BlockReadTimes.Keys);
 
         plc.Enabled = false;
         await Until(() => !plc.IsActive);
