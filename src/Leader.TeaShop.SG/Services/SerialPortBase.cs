@@ -52,12 +52,12 @@ public abstract class SerialPortBase
     public virtual bool EnableTest { get; set; }
 
     /// <summary>The chosen stations (0 = unused), each with the number of its SiteId setting.</summary>
-    public IEnumerable<(int siteId, int index)> GetSiteIds2()
+    public IEnumerable<(int siteId, int index)> GetSiteIdsWithIndex()
     {
         if (SiteId1 != 0) yield return (SiteId1, 1);
         if (SiteId2 != 0 && SiteId2 != SiteId1) yield return (SiteId2, 2);
     }
-    public IEnumerable<int> GetSiteIds() => GetSiteIds2().Select(s => s.siteId);
+    public IEnumerable<int> GetSiteIds() => GetSiteIdsWithIndex().Select(s => s.siteId);
 
     /// <summary>The last exchange of that operation with that station, or its error.</summary>
     public string GetMsg(int siteId, string operation) => _msgs.GetValueOrDefault((siteId, operation));
