@@ -95,7 +95,7 @@ namespace Leader
         
         /// <summary>
         /// Form properties may only be touched on the thread that created the form, so calls from
-        /// other threads are marshalled with Invoke. ShowAsync, HideAsync, SwitchWindow and
+        /// other threads are marshalled with Invoke. ShowWindow, HideWindow, SwitchWindow and
         /// SetStartupScreen follow the same pattern.
         /// </summary>
         public void SetTopMost(bool topMost)
@@ -121,7 +121,7 @@ namespace Leader
             Text = WindowTitle;
             webView.Bounds = new Rectangle(0, 0, ClientRectangle.Width, ClientRectangle.Height);
             // The window stays out of the taskbar and fully transparent only when both flags are
-            // false. ShowAsync restores both later.
+            // false. ShowWindow restores both later.
             ShowInTaskbar = ShowOnStartup || OrderSystemVisible;
             if (!ShowOnStartup && !OrderSystemVisible)
             {
@@ -271,11 +271,11 @@ namespace Leader
         /// Opacity and the taskbar entry are restored because the constructor may have started the
         /// window with opacity 0 and no taskbar entry.
         /// </summary>
-        public void ShowAsync()
+        public void ShowWindow()
         {
             if (InvokeRequired)
             {
-                Invoke(ShowAsync);
+                Invoke(ShowWindow);
                 return;
             }
             
@@ -284,11 +284,11 @@ namespace Leader
             Show();
         }
 
-        public void HideAsync()
+        public void HideWindow()
         {
             if (InvokeRequired)
             {
-                Invoke(HideAsync);
+                Invoke(HideWindow);
                 return;
             }
             Hide();
@@ -330,7 +330,7 @@ namespace Leader
             {
                 WindowState = FormWindowState.Normal;
             }
-            HideAsync();
+            HideWindow();
             // Manual start position stops Windows from replacing Location when the form is first
             // shown.
             StartPosition = FormStartPosition.Manual;
