@@ -18,12 +18,12 @@ public class Devices : ComponentBase
     /// Points the test page at a machine's API service. The check for the same instance skips the
     /// assignment when nothing changed, and nothing happens before the reference is captured.
     /// </summary>
-    public static void SetObj(EversysApiTest? _page, EversysApiService? obj)
+    public static void SetApiService(EversysApiTest? page, EversysApiService? service)
     {
-        if (_page == null) return;
-        if (_page.eversysApi == obj) return;
+        if (page == null) return;
+        if (page.eversysApi == service) return;
 
-        _page.eversysApi = obj;
+        page.eversysApi = service;
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -74,7 +74,7 @@ public class EversysApiTest1 : ComponentBase
     /// </summary>
     protected override void OnAfterRender(bool firstRender)
     {
-        Devices.SetObj(_page1, main.EversysApi1);
+        Devices.SetApiService(_page1, main.EversysApi1);
         base.OnAfterRender(firstRender);
     }
 
@@ -96,7 +96,7 @@ public class EversysApiTest2 : ComponentBase
     protected override void OnAfterRender(bool firstRender)
     {
         // Same as EversysApiTest1 but bound to the second machine's service.
-        Devices.SetObj(_page2, main.EversysApi2);
+        Devices.SetApiService(_page2, main.EversysApi2);
         base.OnAfterRender(firstRender);
 
     }
