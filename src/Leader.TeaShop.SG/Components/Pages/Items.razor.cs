@@ -315,21 +315,21 @@ public partial class Items : ComponentBaseEx
             }
         }
     }
-    public string Path1 
+    public string ImagesFullPath 
     {
         get
         {
-            return Path.Combine(host.WebRootPath, Path2);
+            return Path.Combine(host.WebRootPath, ImagesPath);
         }
     }
-    public string Path2 
+    public string ImagesPath 
     {
         get
         {
             return "images/items";
         }
     }
-    public string Path3 
+    public string UploadFolder 
     {
         get
         {
@@ -343,12 +343,12 @@ public partial class Items : ComponentBaseEx
     {
         get
         {
-            var d_path = new DirectoryInfo(Path1);
+            var d_path = new DirectoryInfo(ImagesFullPath);
 
             if (d_path.Exists) yield return d_path;
         }
     }
-    private async Task UploadImages(string _Path2, string _Path3)
+    private async Task UploadImages(string _ImagesPath, string _UploadFolder)
     {
         if (image_upload != null)
         {
@@ -373,7 +373,7 @@ public partial class Items : ComponentBaseEx
 
                     // Uploads go to images/items/Upload under the web root; the picture list
                     // offers a delete button only for files under that subfolder.
-                    string t_path = Path.Combine(host.WebRootPath, _Path2, _Path3);
+                    string t_path = Path.Combine(host.WebRootPath, _ImagesPath, _UploadFolder);
 
                     // 為空建立路徑
                     if (!Directory.Exists(t_path))
@@ -393,7 +393,6 @@ public partial class Items : ComponentBaseEx
 
                     // Keeps the client's modified time on the saved copy.
                     dst.LastWriteTime = file.LastModified.DateTime;
-                    dst = new FileInfo(dst.FullName);
 
                 }
                 catch
