@@ -60,7 +60,7 @@ namespace Leader.Pages
         {
             if (Images.TryGetValue(index, out var imagePath))
             {
-                ConfigDb.Instance.UpdateRow("Eversys", EversysApiService.ImageKey(index), imagePath);
+                ConfigDb.Instance.UpdateRow(EversysApiService.Section, EversysApiService.ImageKey(index), imagePath);
             }
         }
 

@@ -108,8 +108,8 @@ CREATE TABLE IF NOT EXISTS 'Claims' (Name TEXT,Type TEXT,Value TEXT);Select * fr
                 
                 // Times are stored as text in yy-MM-dd HH:mm:ss form, with a two-digit year and a
                 // 24-hour clock. A null time is stored as null.
-                claims.AddRow(RoboticClaim.PasswordEffect, validator.BeginTime?.ToString("yy-MM-dd HH:mm:ss"));
-                claims.AddRow(RoboticClaim.PasswordExpire, validator.ExpirationTime?.ToString("yy-MM-dd HH:mm:ss"));
+                claims.AddRow(RoboticClaim.PasswordEffect, validator.BeginTime?.ToString(TimerFormat));
+                claims.AddRow(RoboticClaim.PasswordExpire, validator.ExpirationTime?.ToString(TimerFormat));
 
                 // The role's stored effect and expiry rows are deleted; its other claims stay. The
                 // bulk copy then writes only rows in the Added state.
